@@ -41,20 +41,21 @@ namespace KCoMonitWCF
 
         static String Texto(object valor)
         {
-            object[] arreglo = valor as object[];
             if (valor == null)
                 return "null";
+            object[] arreglo = valor as object[];
             return arreglo == null ? Convert.ToString(valor) : "[" + String.Join(", ", arreglo.Select(Texto)) + "]";
         }
 
         static List<String> Filas(String proveedor, bool crear = false)
         {
             List<String> filas;
-            if (!proveedores.TryGetValue(proveedor ?? "", out filas))
+            proveedor = proveedor ?? "";
+            if (!proveedores.TryGetValue(proveedor, out filas))
             {
                 if (!crear)
                     throw new FaultException("Proveedor desconocido: " + proveedor);
-                proveedores[proveedor ?? ""] = filas = new List<String>();
+                proveedores[proveedor] = filas = new List<String>();
             }
             return filas;
         }
