@@ -191,12 +191,12 @@ namespace KCoMonitBD.Tests
                 Assert.Equal("fila", registros.AS_GetRecords("reinicio", -1, out cuenta, 0, "", ref parametros, ref owner));
                 Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
                 Assert.Equal(new object[] { "SELECT 2" }, (object[])salida);
-                aplicar.Generic(new object[0], out salida);
-                Assert.Equal("u1", ((object[])salida)[0]);
-                registros.Generic(new object[0], out salida);
-                Assert.Equal("u2", ((object[])salida)[0]);
-                sql.Generic(new object[0], out salida);
-                Assert.Equal("u3", ((object[])salida)[0]);
+                KCoMonit[] reconectados = { aplicar, registros, sql };
+                for (int i = 0; i < reconectados.Length; i++)
+                {
+                    reconectados[i].Generic(new object[0], out salida);
+                    Assert.Equal("u" + (i + 1), ((object[])salida)[0]);
+                }
                 Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
                     Assert.Throws<COMException>(() => generico.Generic(new object[0], out salida)).Message);
             }
