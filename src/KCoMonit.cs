@@ -61,8 +61,9 @@ namespace KCoMonitBD {
         #region IAppServer Members
 
         /// <summary>
-        /// A failed connection or a timeout causes one reconnect and one retry. A failure in the
-        /// retry is not caught, so it reaches the COM caller as the raw exception.
+        /// A failed connection causes one reconnect and one retry. A failure in the retry is not
+        /// caught, so it reaches the COM caller as the raw exception. A timeout reconnects but does
+        /// not retry, because the updates may already have been applied on the server.
         /// </summary>
         public object AS_ApplyUpdates(String ProviderName, object Delta, int MaxErrors,
             out int ErrorCount, ref object OwnerData)
@@ -89,14 +90,11 @@ namespace KCoMonitBD {
                     return System.DBNull.Value;
                 return tempVal;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
 
                 InicializaServer();
-                object tempVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (tempVal == null)
-                    return System.DBNull.Value;
-                return tempVal;
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception expException)
             {
@@ -275,8 +273,8 @@ namespace KCoMonitBD {
 		#region Implementación de la interfaz
 
 		/// <summary>
-		/// Each call replaces the channel, and the channel it replaces is not closed. The values
-		/// are kept so that a later reconnect reaches the same server.
+		/// Each call replaces the channel and aborts the channel it replaces. The values are kept so
+		/// that a later reconnect reaches the same server.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
         {
@@ -284,6 +282,8 @@ namespace KCoMonitBD {
 			 g_valueB = valueB;
 
              ServiceWrapper<IKCoMonitWCF> caller = new ServiceWrapper<IKCoMonitWCF>(valueA, valueB);
+			if (com != null)
+				((IClientChannel)com).Abort();
 			com = caller.Channel;
 		}
 
@@ -307,18 +307,17 @@ namespace KCoMonitBD {
             }
             catch (CommunicationException cex)
             {
-               // Communication and timeout failures return 0 and the error text without throwing.
-               // Because InicializaServer treats only 1 as failure, a reconnect whose login cannot
-               // reach the server still goes on to the retry.
+               // Communication and timeout failures return 1 and the error text without throwing,
+               // so InicializaServer stops a reconnect whose login cannot reach the server.
                p_data_out = 0;
                p_txtError = cex.Message;
-               return 0;
+               return 1;
              }
             catch (TimeoutException tex)
             {
                p_data_out = 0;
                p_txtError = tex.Message;
-               return 0;
+               return 1;
          
             }
             catch (Exception expException)
@@ -512,8 +511,8 @@ namespace KCoMonitBD {
         }
 
         /// <summary>
-        /// Retries once after reconnecting, as AS_ApplyUpdates does. A statement that ran on the
-        /// server before the connection failed can therefore run a second time.
+        /// A failed connection reconnects and retries once, as AS_ApplyUpdates does. A timeout
+        /// reconnects but does not retry, because the statement may already have run on the server.
         /// </summary>
         public Int32 EjecutarSQL(Object pDataIN, out Object pDataOUT, out String pStError)
         {
@@ -540,14 +539,10 @@ namespace KCoMonitBD {
                 return iRetorno;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-                Object[] arTemp = (Object[])pDataIN;
-                Object[] arOut;
-                Int32 iRetorno = com.EjecutarSQL(arTemp, out arOut, out pStError);
-                pDataOUT = arOut;
-                return iRetorno;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception expException)
             {

@@ -179,6 +179,10 @@ namespace KCoMonitWCF
         public Int32 EjecutarSQL(Object[] pDataIN, out Object[] pDataOUT, out String pStError)
         {
             Log("EjecutarSQL", (object)pDataIN);
+            // WAITFOR DELAY 'hh:mm:ss' waits that long before answering.
+            TimeSpan espera;
+            if (Primero(pDataIN).StartsWith("WAITFOR DELAY ") && TimeSpan.TryParse(Primero(pDataIN).Substring(14).Trim('\''), out espera))
+                Thread.Sleep(espera);
             return Responder(Primero(pDataIN), "Sentencia SQL vacía", out pDataOUT, out pStError);
         }
     }

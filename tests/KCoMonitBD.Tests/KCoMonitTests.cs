@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Midas;
@@ -102,6 +103,11 @@ namespace KCoMonitBD.Tests
             Assert.Equal(0, monit.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])salida);
             Assert.Equal("", error);
+            // A statement whose reply times out may have run on the server, so it is not sent again.
+            FieldInfo canal = typeof(KCoMonit).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((IContextChannel)canal.GetValue(monit)).OperationTimeout = TimeSpan.FromSeconds(1);
+            Assert.EndsWith("por favor ingrese nuevamente", Assert.Throws<COMException>(
+                () => monit.EjecutarSQL(new object[] { "WAITFOR DELAY '00:00:03'" }, out salida, out error)).Message);
         }
 
         [Fact]
@@ -187,8 +193,11 @@ namespace KCoMonitBD.Tests
                 object owner = "", parametros = "", salida;
                 string error;
                 int cuenta;
+                // Mono reports the lost connection as a timeout: these two reconnect, fail and go through next time.
+                Assert.Throws<COMException>(() => aplicar.AS_ApplyUpdates("reinicio", "fila", 0, out cuenta, ref owner));
                 Assert.Equal(DBNull.Value, aplicar.AS_ApplyUpdates("reinicio", "fila", 0, out cuenta, ref owner));
                 Assert.Equal("fila", registros.AS_GetRecords("reinicio", -1, out cuenta, 0, "", ref parametros, ref owner));
+                Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
                 Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
                 Assert.Equal(new object[] { "SELECT 2" }, (object[])salida);
                 KCoMonit[] reconectados = { aplicar, registros, sql };
