@@ -179,11 +179,12 @@ namespace KCoMonitWCF
         public Int32 EjecutarSQL(Object[] pDataIN, out Object[] pDataOUT, out String pStError)
         {
             Log("EjecutarSQL", (object)pDataIN);
+            String sentencia = Primero(pDataIN);
             // WAITFOR DELAY 'hh:mm:ss' waits that long before answering.
             TimeSpan espera;
-            if (Primero(pDataIN).StartsWith("WAITFOR DELAY ") && TimeSpan.TryParse(Primero(pDataIN).Substring(14).Trim('\''), out espera))
+            if (sentencia.StartsWith("WAITFOR DELAY ") && TimeSpan.TryParse(sentencia.Substring(14).Trim('\''), out espera))
                 Thread.Sleep(espera);
-            return Responder(Primero(pDataIN), "Sentencia SQL vacía", out pDataOUT, out pStError);
+            return Responder(sentencia, "Sentencia SQL vacía", out pDataOUT, out pStError);
         }
     }
 }
