@@ -15,7 +15,7 @@ namespace KCoMonitBD
 		/// Must be called before any other member, because it creates the channel that every call
 		/// uses.
 		/// </summary>
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string host, string port);
 		Int32 ProgramLogin ( Object p_data_in , out Object p_data_out , out String p_txtError );
 		Int32 Generic ( Object pDataIN , out Object pDataOUT );
 		DateTime BuscarFechaServidor();

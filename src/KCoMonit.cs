@@ -34,8 +34,8 @@ namespace KCoMonitBD {
 		private object  g_data_in;
 		private Object g_data_out;
 		private String g_Txterror;
-		private String g_valueA;
-		private String g_valueB;
+		private String g_host;
+		private String g_port;
       
         public KCoMonit()
         {
@@ -47,7 +47,7 @@ namespace KCoMonitBD {
         /// ProgramLogin was never called, the cached input is null and the replay cannot succeed.
         /// </summary>
         private void InicializaServer() {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
 		    if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -276,12 +276,12 @@ namespace KCoMonitBD {
 		/// Each call replaces the channel and aborts the channel it replaces. The values are kept so
 		/// that a later reconnect reaches the same server.
 		/// </summary>
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string host, string port)
         {
-			 g_valueA = valueA;
-			 g_valueB = valueB;
+			 g_host = host;
+			 g_port = port;
 
-             ServiceWrapper<IKCoMonitWCF> caller = new ServiceWrapper<IKCoMonitWCF>(valueA, valueB);
+             ServiceWrapper<IKCoMonitWCF> caller = new ServiceWrapper<IKCoMonitWCF>(host, port);
 			if (com != null)
 				((IClientChannel)com).Abort();
 			com = caller.Channel;

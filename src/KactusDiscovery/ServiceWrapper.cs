@@ -10,10 +10,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KCoMonitWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KCoMonitWCF"));
             Channel = factory.CreateChannel();
         }
     }
