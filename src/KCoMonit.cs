@@ -1,5 +1,4 @@
 using System;
-using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -125,7 +124,7 @@ namespace KCoMonitBD {
 
 			try {
 
-                object Valor = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arParams, ref OwnerData);
+                object Valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arParams, ref OwnerData);
                 // Params is reset to an empty string after the call, so the array the server
                 // returns by ref is not handed back to the caller.
                 Params = "";
@@ -138,14 +137,14 @@ namespace KCoMonitBD {
             catch (CommunicationException)
             {
                 InicializaServer();
-                object Valor = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arParams, ref OwnerData);
+                object Valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arParams, ref OwnerData);
                 Params = "";
                 return Valor;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object Valor = (object)com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref arParams, ref OwnerData);
+                object Valor = com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref arParams, ref OwnerData);
                 Params = "";
                 return Valor;
             }
